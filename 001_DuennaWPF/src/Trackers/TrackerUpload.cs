@@ -1,0 +1,122 @@
+using System;
+using System.Collections.Generic;
+using System.Collections.Specialized;
+using System.IO;
+using System.Net;
+using System.Threading.Tasks;
+
+namespace Duenna.WPF.Trackers
+{
+    /// <summary>
+    /// Builds and posts a multipart/form-data request with one file part and optional text fields.
+    /// </summary>
+    internal class TrackerUpload
+    {
+        private TrackerUpload()
+        {
+        }
+
+        /// <summary>
+        /// Returns the whole response body as text; no extra form fields are sent.
+        /// </summary>
+        public static async Task<string> Upload(string url, UploadFile filename)
+        {
+            var response = await Upload((HttpWebRequest)WebRequest.Create(url), filename, new NameValueCollection());
+
+            using (var s = response.GetResponseStream())
+            {
+                using (var sr = new StreamReader(s))
+                {
+                    return sr.ReadToEnd();
+                }
+            }
+        }
+
+        private static async Task<HttpWebResponse> Upload(HttpWebRequest req, UploadFile filename, NameValueCollection form)
+        {
+            var mimeparts = new List<MimePart>();
+            try
+            {
+                foreach (var key in form.AllKeys)
+                {
+                    var part = new StringMimePart();
+                    part.Headers["Content-Disposition"] = $"form-data; name=\"{key}\"";
+                    part.StringData = form[key];
+                    mimeparts.Add(part);
+                }
+
+                int numFiles = 0;
+                var file = filename;
+                var part2 = new StreamMimePart();
+                // Fills FieldName on the caller's UploadFile, but the part header below always
+                // uses the name "datafile".
+                if (string.IsNullOrEmpty(file.FieldName))
+                {
+                    file.FieldName = "file" + numFiles++;
+                }
+
+                part2.Headers["Content-Disposition"] = $"form-data; name=\"datafile\"; filename=\"{file.FileName}\"";
+                part2.Headers["Content-Type"] = file.ContentType;
+                part2.SetStream(file.Data);
+                mimeparts.Add(part2);
+
+                // Boundary taken from the current clock ticks in hex, e.g.
+                // "----------8d9c2f1a3b4e5f6".
+                var boundary = "----------" + DateTime.Now.Ticks.ToString("x");
+                req.ContentType = "multipart/form-data; boundary=" + boundary;
+                req.Method = "POST";
+                long contentLength = 0;
+                var _footer = System.Text.Encoding.UTF8.GetBytes("--" + boundary + "--\r\n");
+
+                foreach (var p in mimeparts)
+                {
+                    // Also builds each part's header bytes, which must happen before the body is
+                    // written.
+                    contentLength += p.GenerateHeaderFooterData(boundary);
+                }
+
+                // The length is declared up front, so the bytes written below must match it
+                // exactly or the request fails.
+                req.ContentLength = contentLength + _footer.Length;
+
+                var buffer = new byte[8192];
+                var afterFile = System.Text.Encoding.UTF8.GetBytes("\r\n");
+                int read;
+
+                using (var requestStream = await req.GetRequestStreamAsync())
+                {
+                    foreach (var p in mimeparts)
+                    {
+                        requestStream.Write(p.Header, 0, p.Header.Length);
+                        while ((read = p.Data.Read(buffer, 0, buffer.Length)) > 0)
+                        {
+                            requestStream.Write(buffer, 0, read);
+                        }
+
+                        // Each part's stream is disposed once written, so an UploadFile can be
+                        // sent only once.
+                        p.Data.Dispose();
+                        requestStream.Write(afterFile, 0, afterFile.Length);
+                    }
+
+                    requestStream.Write(_footer, 0, _footer.Length);
+                }
+
+                return (HttpWebResponse)await req.GetResponseAsync();
+            }
+            catch
+            {
+                // On failure, every part's stream is disposed before the exception is rethrown.
+                foreach (var p in mimeparts)
+                {
+                    if (p.Data != null)
+                    {
+                        p.Data.Dispose();
+                    }
+                }
+
+                throw;
+            }
+        }
+    }
+}
