@@ -193,6 +193,7 @@ namespace DORLERO.FlightSimulator.Common.Connector
 			errorOccured = false;
 			errorStarted = new DateTime();
 			lostConnectionThrown = false;
+			syncObject = 0;
 
 			try
 			{

@@ -60,7 +60,7 @@ namespace DORLERO.FlightSimulator.Common.Units
         /// 
         /// </summary>
         /// <param name="fsUnits"></param>
-        public Longitude(long fsUnits) : this((fsUnits * 360.0 / 0x40000000 / 0x40000000))
+        public Longitude(long fsUnits) : this((fsUnits * 360.0 / (65536.0 * 65536.0 * 65536.0 * 65536.0)))
         {
         }
 
