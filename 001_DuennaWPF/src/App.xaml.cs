@@ -6,7 +6,7 @@ using System.Threading;
 using System.Windows;
 using System.Windows.Threading;
 using DORLERO.FlightSimulator.Common.Interfaces;
-using GalaSoft.MvvmLight.Ioc;
+using CommonServiceLocator;
 using GalaSoft.MvvmLight.Threading;
 
 namespace Duenna.WPF
@@ -109,9 +109,9 @@ namespace Duenna.WPF
                     messageText += "\r\nInner Exception : {1}";
                 }
 
-                // The logger is read from SimpleIoc. Any failure here, or while showing the
-                // message, is swallowed so the handler itself never throws.
-                var logger = SimpleIoc.Default.GetInstance<ILogger>();
+                // The logger is read from the ServiceLocator that Startup sets. Any failure here,
+                // or while showing the message, is swallowed so the handler itself never throws.
+                var logger = ServiceLocator.Current.GetInstance<ILogger>();
                 logger.LogError(ex, "GlobalExceptionShowException");
 
                 MessageBox.Show(string.Format(messageText, ex.Message, ex.InnerException?.Message), "FS Duenna Unhandled Exception", MessageBoxButton.OK, MessageBoxImage.Error);

@@ -83,8 +83,8 @@ namespace Duenna.WPF
             uc.RegisterType<ReviewViewModel>();
             uc.RegisterType<SettingsViewModel>();
 
-            // The Unity container is exposed through CommonServiceLocator. App.xaml.cs reads the
-            // logger from SimpleIoc instead, not from this container.
+            // The Unity container is exposed through CommonServiceLocator, where App.xaml.cs also
+            // reads the logger.
             ServiceLocator.SetLocatorProvider(() => new UnityServiceLocator(uc));
         }
       

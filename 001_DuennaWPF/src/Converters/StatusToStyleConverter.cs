@@ -26,15 +26,15 @@ namespace Duenna.WPF.Converters
                 throw new ArgumentException("Value is not a flightstatus");
             }
 
-            // Only Cruising and InAir get their own styles; any other or newly added status shows
-            // InvalidStatus.
+            // Only WithinBatonCriteria and PossibleViolation get their own styles; any other or
+            // newly added status shows InvalidStatus.
             switch ((FlightStatus)value)
             {
-                case FlightStatus.Cruising:
+                case FlightStatus.WithinBatonCriteria:
                     // The style keys must be defined in application resources or FindResource
                     // throws.
                     return Application.Current.FindResource("ValidStatus") as Style;
-                case FlightStatus.InAir:
+                case FlightStatus.PossibleViolation:
                     return Application.Current.FindResource("CautionStatus") as Style;
                 default:
                     return Application.Current.FindResource("InvalidStatus") as Style;

@@ -408,8 +408,8 @@ namespace Duenna.WPF.Model
             }
         }
         /// <summary>
-        /// Bound through StatusToStyleConverter, which maps Cruising to valid, InAir to caution and
-        /// every other status to invalid.
+        /// Bound through StatusToStyleConverter, which maps WithinBatonCriteria to valid,
+        /// PossibleViolation to caution and every other status to invalid.
         /// </summary>
         public FlightStatus StyleFlightStatus
         {

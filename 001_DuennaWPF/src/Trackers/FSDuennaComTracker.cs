@@ -274,14 +274,14 @@ namespace Duenna.WPF.Trackers
                 {
                     switch (status)
                     {
-                        case FlightStatus.Good:
+                        case FlightStatus.WithinBatonCriteria:
                             parameters.Add("state", "ok");
                             break;
-                        case FlightStatus.Minor:
-                        case FlightStatus.Error:
+                        case FlightStatus.PossibleViolation:
+                        case FlightStatus.NotValidFlight:
                             parameters.Add("state", "ok/errors");
                             break;
-                        case FlightStatus.Abort:
+                        case FlightStatus.Aborted:
                             parameters.Add("state", "abort");
                             break;
                         default:

@@ -1,13 +1,12 @@
 using EW.Duenna;
 using EW.Duenna.Enums;
 using EW.Duenna.Interfaces;
-using EW.Duenna.Modals;
 using DORLERO.FlightSimulator.Common;
 using DORLERO.FlightSimulator.Common.Data;
-using DORLERO.FlightSimulator.Common.FSData;
 using DORLERO.FlightSimulator.Common.Interfaces;
 using RestSharp;
 using RestSharp.Deserializers;
+using RestSharp.Serialization.Json;
 using System;
 using System.Collections.Generic;
 using System.Globalization;

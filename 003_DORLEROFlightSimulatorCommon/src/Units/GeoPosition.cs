@@ -52,7 +52,7 @@ namespace DORLERO.FlightSimulator.Common.Units
         /// <param name="detailLevel"></param>
         /// <param name="decimalPlaces"></param>
         /// <returns></returns>
-        public string ToString(bool hemisphereAsText, string detailLevel, short decimalPlaces) =>
+        public string ToString(bool hemisphereAsText, string detailLevel, short decimalPlaces = 3) =>
             Lat.ToString(hemisphereAsText, detailLevel, decimalPlaces) + ", " + Long.ToString(hemisphereAsText, detailLevel, decimalPlaces);
 
         /// <summary>
