@@ -6,6 +6,7 @@ using DORLERO.FlightSimulator.Common.Data;
 using DORLERO.FlightSimulator.Common.Interfaces;
 using System;
 using System.Collections.Generic;
+using System.Configuration;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
@@ -22,7 +23,7 @@ namespace Duenna.WPF.Trackers
     {
         #region - Constants -
 
-        private const string SERVER_URL = "http://tracker.example/flights/";
+        private static readonly string SERVER_URL = ConfigurationManager.AppSettings["TrackerUrl"] ?? "http://tracker.example/flights/";
 
         private const int REALTIMEPOSITION_INTERVAL = 4500;
         private const int TRACKING_INTERVAL = 120;
@@ -626,7 +627,7 @@ namespace Duenna.WPF.Trackers
             var parameters = new Dictionary<string, string>();
             parameters.Add("id", Flight_ID);
             parameters.Add("loc", data.Aircraft.Position.Long.DecimalDegrees.ToString("0.000000") + "," + data.Aircraft.Position.Lat.DecimalDegrees.ToString("0.000000") + "," + data.Aircraft.TrueAltitude.TotalFeet.ToString("0.000000") + "," + data.Aircraft.Heading.ToString("0.000000") + "," + data.Aircraft.VerticalSpeed.TotalFPM.ToString("0.000000") + "," + data.Aircraft.IndicatedAirspeed.TotalKnots.ToString("0.000000") + "," + data.Aircraft.GroundSpeed.TotalKnots.ToString("0.000000") + "," + (data.Aircraft.OnGround ? "1" : "0") + "," + data.Aircraft.Pitch.ToString() + "," + data.Aircraft.Bank.ToString());
-            string url = "http://live.tracker.example/track/PositionUpdate.php?";
+            string url = (ConfigurationManager.AppSettings["TrackerLiveUrl"] ?? "http://live.tracker.example/track/PositionUpdate.php") + "?";
             url += GetURL(parameters);
 
             //Send position data

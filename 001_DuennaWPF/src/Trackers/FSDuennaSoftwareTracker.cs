@@ -9,6 +9,7 @@ using RestSharp.Deserializers;
 using RestSharp.Serialization.Json;
 using System;
 using System.Collections.Generic;
+using System.Configuration;
 using System.Globalization;
 using System.Threading;
 using System.Threading.Tasks;
@@ -21,8 +22,8 @@ namespace Duenna.WPF.Trackers
     /// </summary>
     public class FSDuennaSoftwareTracker : ITracker, IVersionChecker
     {
-        private const string API_URL = "https://flight-tracker.example";
-        private const string SERVER_URL = "https://api.flight-tracker.example";
+        private static readonly string API_URL = ConfigurationManager.AppSettings["FlightTrackerUrl"] ?? "https://flight-tracker.example";
+        private static readonly string SERVER_URL = ConfigurationManager.AppSettings["FlightTrackerApiUrl"] ?? "https://api.flight-tracker.example";
         /// <summary>
         /// Seconds between tracking points; earlier calls return without sending.
         /// </summary>
