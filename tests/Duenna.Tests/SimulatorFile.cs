@@ -107,9 +107,9 @@ namespace Duenna.Tests
             Write(0x0366, (short)(onGround ? 1 : 0));
         }
 
-        public static void WaitFor(Func<bool> condition, string what)
+        public static void WaitFor(Func<bool> condition, string what, int seconds = 60)
         {
-            var limit = DateTime.UtcNow.AddSeconds(60);
+            var limit = DateTime.UtcNow.AddSeconds(seconds);
             while (!condition())
             {
                 Assert.True(DateTime.UtcNow < limit, "Timed out waiting for " + what);

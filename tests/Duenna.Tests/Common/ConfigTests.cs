@@ -4,6 +4,8 @@ using Xunit;
 
 namespace Duenna.Tests.Common
 {
+    // SimulatorFile sets the process's environment, which the FSUIPC tests read.
+    [Collection("FSUIPC")]
     public class ConfigTests
     {
         [Fact]

@@ -183,6 +183,24 @@ namespace Duenna.Tests.Monitor
         }
 
         [Fact]
+        public void LostConnection_AbortsTheFlight()
+        {
+            using (var h = new MonitorHarness())
+            {
+                h.Start();
+                h.Monitor.TakeBaton();
+                h.WaitFor(d => d.State == DuennaState.InFlight, "the take");
+                System.IO.File.Delete(h.Sim.MemoryFile);
+                // the connector gives up after 30 seconds of failures
+                SimulatorFile.WaitFor(() => h.Data.State == DuennaState.LostConnection, "the lost connection", 180);
+                Assert.Equal(FlightStatus.Aborted, h.Data.FlightStatus);
+                Assert.Contains("Flight Status :      FLIGHT ABORTED", h.Validations.Single().ValidationText);
+                h.Monitor.ResetBaton();
+                Assert.Throws<DORLERO.FlightSimulator.Common.Connector.FlightSimulatorException>(() => h.Monitor.SyncDateTime());
+            }
+        }
+
+        [Fact]
         public void DisabledAutopilot_IsSwitchedOffInFlight()
         {
             using (var h = new MonitorHarness())

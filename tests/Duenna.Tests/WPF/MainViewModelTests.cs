@@ -146,7 +146,12 @@ namespace Duenna.Tests.WPF
         [Fact]
         public void Settings_PersistAndACorruptFileIsReset()
         {
-            Environment.SetEnvironmentVariable("XDG_DATA_HOME", ProgramHarness.DataFolder);
+            using (new SimulatorFile())
+                Settings_PersistAndACorruptFileIsResetInIsolatedStorage();
+        }
+
+        private static void Settings_PersistAndACorruptFileIsResetInIsolatedStorage()
+        {
             var service = new SettingsService();
             service.ResetSettings();
             service.Settings.TrackingUsername = "pilot";

@@ -24,22 +24,15 @@ namespace Duenna.Tests.WPF
     /// <summary>
     /// The program with Startup's registrations, on the FSUIPC stand-in, with only the WPF dialogs
     /// and windows replaced (Startup itself shows message boxes, which Mono can't load). Settings
-    /// live in isolated storage under a folder of the tests' own.
+    /// live in isolated storage, which Mono keeps under the simulator file's application data.
     /// </summary>
     internal sealed class ProgramHarness : IDisposable
     {
-        public static readonly string DataFolder = Path.Combine(Path.GetTempPath(), "duenna_tests_" + System.Diagnostics.Process.GetCurrentProcess().Id);
-
         public SimulatorFile Sim { get; } = new SimulatorFile();
         public string OutputFolder => Path.Combine(Sim.Folder, "output");
         public TestDialogService Dialog { get; } = new TestDialogService();
         public TestWindowManager Windows { get; } = new TestWindowManager();
         public MainViewModel ViewModel { get; }
-
-        static ProgramHarness()
-        {
-            Environment.SetEnvironmentVariable("XDG_DATA_HOME", DataFolder);
-        }
 
         public ProgramHarness(Action<SettingsService> settings = null)
         {
