@@ -244,12 +244,11 @@ namespace Duenna.WPF.Trackers
                 return;
             }
 
-            this.trackingStarted = false;
-
             try
             {
                 this.trackingtime = DateTime.UtcNow.AddSeconds(-(TRACKING_INTERVAL + 5));
                 await SendTrackingPointAsync(data);
+                this.trackingStarted = false;
 
                 //Wait for our network process to finish
                 int counter = 0;

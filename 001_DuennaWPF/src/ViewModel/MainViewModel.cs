@@ -127,6 +127,7 @@ namespace Duenna.WPF.ViewModel
         {
             logger.Log("Autopilot set to " + autopilot.ToString(), true);
             monitor.SetDisableAutopilot(!autopilot);
+            this.fSDuennaComTracker.DisableAutopilot = !autopilot;
         }
 
         /// <summary>
@@ -161,6 +162,7 @@ namespace Duenna.WPF.ViewModel
                 Data.EnabledAutoBaton = true;
                 Data.EnabledAutoPilot = true;
                 Data.CheckedAutoPilot = true;
+                AutopilotSet(true);
             }
             catch (FlightSimulatorException ex)
             {
@@ -184,9 +186,8 @@ namespace Duenna.WPF.ViewModel
         }
 
         /// <summary>
-        /// The departure airport latches on the first update seen in InFlight and is not cleared by
-        /// this class after construction, so later updates report "Departed from" that airport
-        /// instead of the current closest one.
+        /// The departure airport latches on the first update seen in InFlight until a reset, so later
+        /// updates report "Departed from" that airport instead of the current closest one.
         /// </summary>
         private string GetAirport(DuennaState state, GeoPosition position, Airport closest)
         {
@@ -261,6 +262,8 @@ namespace Duenna.WPF.ViewModel
             logger.Log("Reset Baton Pressed", true);
             monitor.ResetBaton();
             Data.CheckedAutoPilot = true;
+            AutopilotSet(true);
+            this.departureAirport = null;
             Data.DisplayResetButton = false;
             Data.ResetData();
             // After a lost connection the view is returned to its never-connected state so the
@@ -275,6 +278,7 @@ namespace Duenna.WPF.ViewModel
                 Data.CheckedAutoBaton = false;
                 Data.CheckedAutoPilot = false;
                 Data.CheckedBatonWingman = false;
+                this.fSDuennaComTracker.HasBaton = false;
                 Data.EnabledAutoBaton = false;
                 Data.EnabledAutoPilot = false;
                 Data.EnabledBatonWingman = false;
@@ -511,8 +515,11 @@ namespace Duenna.WPF.ViewModel
                     break;
                 case DuennaState.Crashed:
                 case DuennaState.Stopped:
+                    Data.DisplayDropButton = false;
+                    break;
                 case DuennaState.LostConnection:
                     Data.DisplayDropButton = false;
+                    Data.DisplayResetButton = true;
                     break;
             }
         }

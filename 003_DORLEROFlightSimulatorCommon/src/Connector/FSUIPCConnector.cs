@@ -223,6 +223,12 @@ namespace DORLERO.FlightSimulator.Common.Connector
 					throw new FlightSimulatorException("WideClient Connection has been refused");
 				}
 
+				if (fsVersion == UnknownFlightSimulator.Instance)
+				{
+					FSUIPCConnection.Close();
+					throw new FlightSimulatorException($"Unknown Flight Simulator. Offset 3308 = {ofSimVersion.Value}, Offset 3124 = {ofSimSpecificVersion.Value}");
+				}
+
 				if (fsVersion.SimulatorConfig.IsError)
 				{
 					FSUIPCConnection.Close();
@@ -233,12 +239,6 @@ namespace DORLERO.FlightSimulator.Common.Connector
 				{
 					FSUIPCConnection.Close();
 					throw new FlightSimulatorException($"Incompatible FSUIPC Version. Version Found = {fsuipcVersionString}, Version Needed = {fsVersion.FSUIPCVersionNeeded}");
-				}
-
-				if (fsVersion == UnknownFlightSimulator.Instance)
-				{
-					FSUIPCConnection.Close();
-					throw new FlightSimulatorException($"Unknown Flight Simulator. Offset 3308 = {ofSimVersion.Value}, Offset 3124 = {ofSimSpecificVersion.Value}");
 				}
 
 				// Polling starts only after every check has passed.

@@ -101,8 +101,8 @@ namespace DORLERO.FlightSimulator.Common.Units
             @long = decimalDegrees;
             while (@long > MaxValue || @long < MinValue)
             {
-                if (@long > MaxValue) @long = 180 - @long;
-                if (@long < MinValue) @long = -180 - @long;
+                if (@long > MaxValue) @long -= 360;
+                if (@long < MinValue) @long += 360;
             }
         }
 

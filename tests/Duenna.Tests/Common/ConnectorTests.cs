@@ -66,8 +66,8 @@ namespace Duenna.Tests.Common
             var ex = Assert.Throws<FlightSimulatorException>(() => new FSUIPCConnector().Open());
             Assert.Equal(FlightSimulatorError.CONNECTION_ERROR, ex.Error);
 
-            using (var sim = new SimulatorFile(simVersion: 99))
-                Assert.Throws<FlightSimulatorException>(() => Open(sim));
+            using (var sim = new SimulatorFile(simVersion: 9))
+                Assert.Contains("Unknown Flight Simulator. Offset 3308 = 9,", Assert.Throws<FlightSimulatorException>(() => Open(sim)).Message);
 
             using (var sim = new SimulatorFile(fsuipcVersion: 0x49000000))
                 Assert.Contains("Incompatible FSUIPC Version. Version Found = 4.900", Assert.Throws<FlightSimulatorException>(() => Open(sim)).Message);

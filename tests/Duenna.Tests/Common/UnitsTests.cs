@@ -36,6 +36,8 @@ namespace Duenna.Tests.Common
             Assert.Equal("W000° 27' 41.000\"", Heathrow.Long.ToString());
             Assert.Equal("-40° 38.385'", new Latitude(-40.639751).ToString(false, "m", 3));
             Assert.Equal("073.7789*", Kennedy.Long.ToString(false, "d", 4).Substring(1));
+            Assert.Equal(-170, new Longitude(190.0).DecimalDegrees, 6);
+            Assert.Equal(170, new Longitude(-190.0).DecimalDegrees, 6);
 
             Assert.Equal(2991.06, Heathrow.DistanceTo(Kennedy).TotalNauticalMiles, 1);
             Assert.Equal(287.93, Heathrow.BearingTo(Kennedy), 1);

@@ -4,8 +4,10 @@ using System.IO.IsolatedStorage;
 using System.Linq;
 using System.Reflection;
 using System.Text;
+using CommonServiceLocator;
 using Duenna.WPF.Interfaces;
 using Duenna.WPF.Services;
+using Duenna.WPF.Trackers;
 using Xunit;
 
 namespace Duenna.Tests.WPF
@@ -38,6 +40,15 @@ namespace Duenna.Tests.WPF
                 Assert.Equal("0.0 nm S of EGLL (London Heathrow)", p.ViewModel.Data.TextTrackerAirportLocation);
                 Assert.False(p.ViewModel.Data.DisplayConnectButton);
 
+                // parked and ready when the simulator goes: the connector gives up after 30 seconds
+                p.ViewModel.Commands.BatonWingmanCommand.Execute(true);
+                File.Delete(p.Sim.MemoryFile);
+                SimulatorFile.WaitFor(() => p.ViewModel.Data.TextStatus == "CONNECTION LOST" && p.ViewModel.Data.DisplayResetButton, "the lost connection", 180);
+                p.ViewModel.Commands.ResetCommand.Execute(null);
+                Assert.Equal("NOT CONNECTED", p.ViewModel.Data.TextStatus);
+                Assert.True(p.ViewModel.Data.DisplayConnectButton);
+                Assert.False(ServiceLocator.Current.GetInstance<FSDuennaComTracker>().HasBaton);
+
                 p.ViewModel.Cleanup();
                 p.Sim.Dispose();
                 p.ViewModel.Commands.ConnectCommand.Execute(null);
@@ -53,6 +64,7 @@ namespace Duenna.Tests.WPF
             using (var p = new ProgramHarness())
             {
                 Connect(p);
+                p.ViewModel.Commands.AutopilotCommand.Execute(false);
                 p.ViewModel.Commands.TakeCommand.Execute(null);
                 p.WaitFor(() => p.ViewModel.Data.TextStatus == "FLIGHT VALID" && p.ViewModel.Data.DisplayDropButton, "the flight");
                 Assert.Equal("Departed from EGLL (London Heathrow)", p.ViewModel.Data.TextTrackerAirportLocation);
@@ -71,9 +83,12 @@ namespace Duenna.Tests.WPF
                 Assert.Single(p.Dialog.Shown, s => s.StartsWith("Are you sure"));
                 Assert.True(p.ViewModel.Data.DisplayResetButton);
                 Assert.Equal(new[] { "Review" }, p.Windows.Shown);
-                var text = File.ReadAllText(Directory.GetFiles(p.OutputFolder, "flightlog_*.txt").Single());
+                var textFile = Directory.GetFiles(p.OutputFolder, "flightlog_*.txt").Single();
+                var text = File.ReadAllText(textFile);
                 Assert.Contains("Flight Status :      FLIGHT VALID", text);
+                Assert.Contains("Autopilot :          DISABLED", text);
                 Assert.DoesNotContain("@TRACKINGDATA@", text);
+                File.Delete(textFile);
                 Assert.Single(Directory.GetFiles(p.OutputFolder, "flightlog_*.png"));
                 p.WaitFor(() => p.ViewModel.Data.TextStatus == "FLIGHT VALID" && !p.ViewModel.Data.DisplayDropButton, "the drop");
 
@@ -81,6 +96,13 @@ namespace Duenna.Tests.WPF
                 p.WaitFor(() => p.ViewModel.Data.TextStatus == "READY", "the reset");
                 Assert.Equal("NO ACTIVE FLIGHT", p.ViewModel.Data.TextTrackerBaton);
                 Assert.False(p.ViewModel.Data.DisplayResetButton);
+
+                // the second flight starts where the first ended, with the autopilot allowed again
+                p.WaitFor(() => p.ViewModel.Data.TextTrackerAirportLocation == "0.4 nm E of EGLL (London Heathrow)", "the airport after the reset");
+                p.ViewModel.Commands.TakeCommand.Execute(null);
+                p.WaitFor(() => p.ViewModel.Data.TextStatus == "FLIGHT VALID" && p.ViewModel.Data.DisplayDropButton, "the second flight");
+                p.ViewModel.Commands.DropCommand.Execute(null);
+                Assert.Contains("Autopilot :          ALLOWED", File.ReadAllText(Directory.GetFiles(p.OutputFolder, "flightlog_*.txt").Single()));
             }
         }
 

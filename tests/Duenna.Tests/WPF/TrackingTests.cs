@@ -155,6 +155,7 @@ namespace Duenna.Tests.WPF
             {
                 p.ViewModel.Commands.ConnectCommand.Execute(null);
                 p.WaitFor(() => p.ViewModel.Data.TextStatus == "READY" && p.ViewModel.Data.DisplayTakeButton, "READY");
+                p.ViewModel.Commands.AutopilotCommand.Execute(false);
                 p.ViewModel.Commands.TakeCommand.Execute(null);
                 p.WaitFor(() => p.ViewModel.Data.DisplayFlightLinkButton, "the flight link");
 
@@ -169,12 +170,14 @@ namespace Duenna.Tests.WPF
                     }
                 }, "both flights with points");
                 Assert.Equal("EGLL", api.Start["i"]);
+                Assert.Equal("0,1,0", tracked.Start["info"]);
                 Assert.Equal(team, api.Start["t"]);
                 Assert.Contains(team, Services.Instance.Teams);
 
                 p.ViewModel.Commands.DropCommand.Execute(null);
                 p.WaitFor(() => tracked.Stopped && api.Stopped && tracked.Uploads.Count == 2, "the stops and uploads");
                 Assert.Equal("ok", tracked.State);
+                Assert.Contains(tracked.Points, point => point["c"] == "2");
                 var text = Encoding.UTF8.GetString(tracked.Uploads["txt"]);
                 Assert.Contains("Online Tracking Data:", text);
                 Assert.Contains("  Flight URL : http://127.0.0.1:47811/flights/ShowFlight.php?flight=" + tracked.Id, text);
