@@ -94,7 +94,8 @@ namespace Duenna.WPF
             // throws, and the catch below absorbs it.
             var ex = e.ExceptionObject as Exception;
             this.GlobalExceptionShowException(ex);
-            Application.Current.Shutdown();
+            // The exception may come from a worker thread, and Shutdown must run on the UI thread.
+            Application.Current.Dispatcher.Invoke(() => Application.Current.Shutdown());
         }
 
         private void GlobalExceptionShowException(Exception ex)

@@ -3,6 +3,7 @@ using DORLERO.FlightSimulator.Common.Interfaces;
 using DORLERO.FlightSimulator.Common.Units;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -106,7 +107,7 @@ namespace DORLERO.FlightSimulator.AirportFinder
                 {
                     // The database version is stored as a double and formatted to one decimal, so
                     // 2.5 becomes version "2.5" while 2.55 is rounded to "2.6".
-                    AirportDBVersion = new Version(reader.ReadDouble().ToString("0.0"));
+                    AirportDBVersion = new Version(reader.ReadDouble().ToString("0.0", CultureInfo.InvariantCulture));
                     AirportDBDateTime = DateTime.FromBinary(reader.ReadInt64());
 
                     // The count prefix drives the loop; a count larger than the stored entries
@@ -146,8 +147,9 @@ namespace DORLERO.FlightSimulator.AirportFinder
             airports = entities.Where(predicateFactory.GetPredicate(flightsimversion)).Select(a => MapEntity(a)).ToDictionary(key => key,
                                                                                             element => new Distance(0));
 
-            // Lastly, set our version loaded versoin
+            // Lastly, set our version loaded versoin; the cached airport may not be in this edition
             versionLoaded = flightsimversion;
+            lastAirport = null;
         }
         #endregion
 

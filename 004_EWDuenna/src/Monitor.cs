@@ -165,7 +165,7 @@ namespace EW.Duenna
         private bool IsArmed => data.State == DuennaState.ArmedNotInFlight || data.State == DuennaState.ArmedButNotInFlightNearbyAircraft;
 
         /// <summary>
-        /// The connector waits for its own lock, which is never freed once it is closed.
+        /// A closed connector has no simulator to write to.
         /// </summary>
         private void CheckConnected()
         {

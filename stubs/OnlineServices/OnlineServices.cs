@@ -109,10 +109,11 @@ namespace OnlineServices
 
                 var body = new MemoryStream();
                 request.InputStream.CopyTo(body);
+                var form = (request.ContentType ?? string.Empty).StartsWith("application/x-www-form-urlencoded") ? Form(body.ToArray()) : new NameValueCollection();
                 string answer;
                 lock (sync)
-                    answer = path.StartsWith("/api/") ? Api(path.Substring(5), Form(body.ToArray()))
-                        : Tracker(path.Substring(path.LastIndexOf('/') + 1), request.QueryString, request.ContentType, body.ToArray());
+                    answer = path.StartsWith("/api/") ? Api(path.Substring(5), form)
+                        : Tracker(path.Substring(path.LastIndexOf('/') + 1), request.QueryString, form, request.ContentType, body.ToArray());
                 if (answer == null)
                     Send(response, 404, "text/plain", "Not Found");
                 else
@@ -125,9 +126,10 @@ namespace OnlineServices
         }
 
         /// <summary>
-        /// The first tracker's pages: tab-separated lists ending with EOF, and tagged answers.
+        /// The first tracker's pages: tab-separated lists ending with EOF, and tagged answers. The
+        /// pages that take a password read their fields from a posted form only.
         /// </summary>
-        private string Tracker(string page, NameValueCollection query, string contentType, byte[] body)
+        private string Tracker(string page, NameValueCollection query, NameValueCollection form, string contentType, byte[] body)
         {
             var flight = Flights.FirstOrDefault(f => f.Service == "tracker" && f.Id == query["id"]);
             switch (page)
@@ -139,27 +141,27 @@ namespace OnlineServices
                 case "DataTeamList.php":
                     return string.Concat(Teams.Select((t, i) => $"{i + 1}\t{t}\n")) + "EOF";
                 case "DataUserAdd.php":
-                    if (string.IsNullOrWhiteSpace(query["user"]) || string.IsNullOrWhiteSpace(query["pass"]) || Users.ContainsKey(query["user"]))
+                    if (string.IsNullOrWhiteSpace(form["user"]) || string.IsNullOrWhiteSpace(form["pass"]) || Users.ContainsKey(form["user"]))
                         return "<fail>Username is not available</fail>";
-                    Users[query["user"]] = new User { Password = query["pass"], Email = query["email"] };
+                    Users[form["user"]] = new User { Password = form["pass"], Email = form["email"] };
                     return "<ok>User created</ok>";
                 case "DataEventCreate.php":
-                    if (!LoggedIn(query))
+                    if (!LoggedIn(form))
                         return "<loginfail>";
-                    if (string.IsNullOrWhiteSpace(query["name"]) || Events.Any(e => e.Name == query["name"]))
+                    if (string.IsNullOrWhiteSpace(form["name"]) || Events.Any(e => e.Name == form["name"]))
                         return "<loginok><eventfail>";
-                    var created = new Event { Hash = Guid.NewGuid().ToString("N").Substring(0, 16), Name = query["name"], Private = query["private"] == "1" };
+                    var created = new Event { Hash = Guid.NewGuid().ToString("N").Substring(0, 16), Name = form["name"], Private = form["private"] == "1" };
                     Events.Add(created);
                     return $"<loginok><eventok><eventurl>http://127.0.0.1/flights/ShowEvent.php?event={created.Hash}</eventurl><eventhash>{created.Hash}</eventhash>";
                 case "DataValidateAll.php":
-                    return (LoggedIn(query) ? "<loginok>" : "<loginfail>") + (Events.Any(e => e.Hash == query["event"]) ? "<eventok>" : string.Empty)
-                        + ((query["version"] ?? string.Empty).StartsWith("v.") ? "<clientok>" : string.Empty);
+                    return (LoggedIn(form) ? "<loginok>" : "<loginfail>") + (Events.Any(e => e.Hash == form["event"]) ? "<eventok>" : string.Empty)
+                        + ((form["version"] ?? string.Empty).StartsWith("v.") ? "<clientok>" : string.Empty);
                 case "DataFlightStart.php":
-                    if (!LoggedIn(query) || !Events.Any(e => e.Hash == query["event"] && e.Name == query["t1"]) || string.IsNullOrWhiteSpace(query["t2"]))
+                    if (!LoggedIn(form) || !Events.Any(e => e.Hash == form["event"] && e.Name == form["t1"]) || string.IsNullOrWhiteSpace(form["t2"]))
                         return "<fail>Flight refused</fail>";
-                    if (!Teams.Contains(query["t2"]))
-                        Teams.Add(query["t2"]);
-                    return $"<ok>{NewFlight("tracker", query).Id}</ok>";
+                    if (!Teams.Contains(form["t2"]))
+                        Teams.Add(form["t2"]);
+                    return $"<ok>{NewFlight("tracker", form).Id}</ok>";
                 case "DataFlightTrack.php":
                 case "PositionUpdate.php":
                     if (flight == null || flight.Stopped)
@@ -209,8 +211,8 @@ namespace OnlineServices
             }
         }
 
-        private bool LoggedIn(NameValueCollection query) =>
-            query["user"] != null && Users.TryGetValue(query["user"], out var user) && user.Password == query["pass"];
+        private bool LoggedIn(NameValueCollection form) =>
+            form["user"] != null && Users.TryGetValue(form["user"], out var user) && user.Password == form["pass"];
 
         private Flight NewFlight(string service, NameValueCollection start)
         {

@@ -1,4 +1,6 @@
 using Duenna.WPF.Interfaces;
+using System;
+using System.Collections.Generic;
 using System.Windows;
 
 namespace Duenna.WPF.Services
@@ -9,6 +11,7 @@ namespace Duenna.WPF.Services
     internal class WindowManager : IWindowManager
     {
         private readonly IWindowFactory windowFactory;
+        private readonly IDictionary<string, Window> openWindows = new Dictionary<string, Window>(StringComparer.InvariantCultureIgnoreCase);
 
         public WindowManager(IWindowFactory factory)
         {
@@ -16,12 +19,12 @@ namespace Duenna.WPF.Services
         }
 
         /// <summary>
-        /// Closes a newly created window rather than one already open.
+        /// Closes the window last opened for the view, if it is still open.
         /// </summary>
         public void CloseWindow(string view)
         {
-            var window = GetWindow(view);
-            window.Close();
+            if (openWindows.TryGetValue(view, out var window))
+                window.Close();
         }
 
         /// <summary>
@@ -45,6 +48,12 @@ namespace Duenna.WPF.Services
             var window = windowFactory.CreateWindow(view);
             window.Owner = Application.Current.MainWindow;
             window.ShowActivated = true;
+            openWindows[view] = window;
+            window.Closed += (s, e) =>
+            {
+                if (openWindows.TryGetValue(view, out var open) && open == window)
+                    openWindows.Remove(view);
+            };
             return window;
         }
     }

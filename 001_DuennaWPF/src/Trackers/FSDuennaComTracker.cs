@@ -144,11 +144,15 @@ namespace Duenna.WPF.Trackers
 
         public async Task<string> StartTrackingAsync(FSData data, Airport closest)
         {
+            //Need to make sure we're in a format that the server can parse
+            System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("en-US");
+
             syncObject = 1;
 
             try
             {
                 Flight_ID = string.Empty;
+                numErrors = 0;
                 if (TrackingEnabled == false)
                 {
                     return string.Empty;
@@ -198,15 +202,14 @@ namespace Duenna.WPF.Trackers
                 parameters.Add("live", "true");
                 parameters.Add("loc", data.Aircraft.Position.Long.DecimalDegrees.ToString("0.000000") + "," + data.Aircraft.Position.Lat.DecimalDegrees.ToString("0.000000") + "," + data.Aircraft.TrueAltitude.TotalFeet.ToString("0.000000") + "," + closest.ICAO + "," + data.Aircraft.Position.DistanceTo(closest.Position).TotalNauticalMiles.ToString("0.000000") + "," + data.Aircraft.FuelWeight.TotalPounds.ToString("0.000000") + "," + data.Aircraft.FuelFlow.TotalPounds.ToString("0.000000"));
                 parameters.Add("info", (ServerPrivate ? "1" : "0") + "," + (DisableAutopilot ? "1" : "0") + "," + (HasBaton ? "1" : "0"));
-                string url = SERVER_URL + "DataFlightStart.php?";
-                url += GetURL(parameters);
+                string url = SERVER_URL + "DataFlightStart.php";
 
                 logger.Log("URL : " + SERVER_URL + "DataFlightStart.php", true);
 
                 //Submit the form
                 using (HttpClient http = new HttpClient())
                 {
-                    string result = await http.GetStringAsync(url);
+                    string result = await (await http.PostAsync(url, new FormUrlEncodedContent(parameters))).EnsureSuccessStatusCode().Content.ReadAsStringAsync();
 
                     if (result.Contains("<ok>") == false)
                     {
@@ -309,6 +312,10 @@ namespace Duenna.WPF.Trackers
             {
                 logger.LogError(ex);
             }
+            finally
+            {
+                syncObject = 0;
+            }
         }
 
         public async Task<IReadOnlyCollection<DuennaEvent>> GetEvents()
@@ -321,9 +328,9 @@ namespace Duenna.WPF.Trackers
                 var source = await http.GetStringAsync(SERVER_URL + "DataEventList.php");
 
                 string[] items = source.Split('\n');
-                foreach (string item in items)
+                foreach (string line in items)
                 {
-                    item.Replace('\r', '\0');
+                    string item = line.Replace("\r", string.Empty);
                     if (item.Contains("EOF"))
                     {
                         //End of file marker
@@ -355,9 +362,9 @@ namespace Duenna.WPF.Trackers
                 var source = await http.GetStringAsync(SERVER_URL + "DataTeamList.php");
 
                 string[] items = source.Split('\n');
-                foreach (string item in items)
+                foreach (string line in items)
                 {
-                    item.Replace('\r', '\0');
+                    string item = line.Replace("\r", string.Empty);
                     if (item.Contains("EOF"))
                     {
                         //End of file marker
@@ -394,12 +401,11 @@ namespace Duenna.WPF.Trackers
                 { "name", eventName },
                 { "private", eventPrivate ? "1" : "0" }
             };
-            string url = SERVER_URL + "DataEventCreate.php?";
-            url += GetURL(parameters);
+            string url = SERVER_URL + "DataEventCreate.php";
 
             using (HttpClient http = new HttpClient())
             {
-                var result = await http.GetStringAsync(url);
+                var result = await (await http.PostAsync(url, new FormUrlEncodedContent(parameters))).EnsureSuccessStatusCode().Content.ReadAsStringAsync();
 
                 if (result.Contains("<loginok>") == false)
                 {
@@ -450,15 +456,14 @@ namespace Duenna.WPF.Trackers
                 { "pass", password },
                 { "email", email }
             };
-            string url = SERVER_URL + "DataUserAdd.php?";
-            url += GetURL(parameters);
+            string url = SERVER_URL + "DataUserAdd.php";
 
             logger.Log("URL : " + SERVER_URL + "DataUserAdd.php", true);
 
             //Submit the form
             using (HttpClient http = new HttpClient())
             {
-                string result = await http.GetStringAsync(url);
+                string result = await (await http.PostAsync(url, new FormUrlEncodedContent(parameters))).EnsureSuccessStatusCode().Content.ReadAsStringAsync();
                 if (result.Contains("<ok>") == false)
                 {
                     throw new TrackingException("Error Creating User : " + result);
@@ -485,15 +490,14 @@ namespace Duenna.WPF.Trackers
                 { "event", eventhash },
                 { "version", GetVersion(version) }
             };
-            string url = SERVER_URL + "DataValidateAll.php?";
-            url += GetURL(parameters);
+            string url = SERVER_URL + "DataValidateAll.php";
 
             logger.Log("URL : " + SERVER_URL + "DataValidateAll.php", true);
 
             //Submit the form
             using (HttpClient http = new HttpClient())
             {
-                string result = await http.GetStringAsync(url);
+                string result = await (await http.PostAsync(url, new FormUrlEncodedContent(parameters))).EnsureSuccessStatusCode().Content.ReadAsStringAsync();
                 if (string.IsNullOrEmpty(result))
                 {
                     throw new TrackingException("Error Validating Data, No Server Response");
@@ -541,8 +545,8 @@ namespace Duenna.WPF.Trackers
                 return image;
             }
 
-            Font font = new Font("Microsoft Sans Serif", 11, FontStyle.Regular, GraphicsUnit.Pixel);
             Brush brush = Brushes.Black;
+            using (Font font = new Font("Microsoft Sans Serif", 11, FontStyle.Regular, GraphicsUnit.Pixel))
             using (var gfx = Graphics.FromImage(image))
             {
                 gfx.DrawString("User:", font, brush, 266, 399);

@@ -51,7 +51,7 @@ namespace Duenna.WPF.Trackers
 
         private bool trackingStarted;
         /// <summary>
-        /// Consecutive failed tracking points; reset to 0 on each success.
+        /// Consecutive failed tracking points; reset to 0 on each success and at each start.
         /// </summary>
         private int numErrors;
 
@@ -194,6 +194,8 @@ namespace Duenna.WPF.Trackers
         /// </summary>
         public async Task<string> StartTrackingAsync(FSData data, Airport closest)
         {
+            // Forces '.' as the decimal separator, as for the points.
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("en-US");
             // Taken without CompareExchange, so points arriving while the start request runs are
             // dropped.
             syncObject = 1;
@@ -202,6 +204,8 @@ namespace Duenna.WPF.Trackers
             {
                 // Cleared first so that points sent during a failed start cannot reuse an old id.
                 Flight_ID = string.Empty;
+                // A new flight starts with no failed points.
+                numErrors = 0;
 
                 if (string.IsNullOrWhiteSpace(Username) || string.IsNullOrWhiteSpace(TeamName) || string.IsNullOrWhiteSpace(EventName))
                 {
@@ -337,6 +341,10 @@ namespace Duenna.WPF.Trackers
             catch (Exception ex)
             {
                 logger.LogError(ex);
+            }
+            finally
+            {
+                syncObject = 0;
             }
         }
     }

@@ -21,7 +21,18 @@ namespace Duenna.WPF.Trackers
         /// </summary>
         public static async Task<string> Upload(string url, UploadFile filename)
         {
-            var response = await Upload((HttpWebRequest)WebRequest.Create(url), filename, new NameValueCollection());
+            HttpWebRequest request;
+            try
+            {
+                request = (HttpWebRequest)WebRequest.Create(url);
+            }
+            catch
+            {
+                // The file's stream is disposed here too when no request can be made for the address.
+                filename.Data.Dispose();
+                throw;
+            }
+            var response = await Upload(request, filename, new NameValueCollection());
 
             using (var s = response.GetResponseStream())
             {

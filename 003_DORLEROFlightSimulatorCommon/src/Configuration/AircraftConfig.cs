@@ -143,9 +143,8 @@ namespace DORLERO.FlightSimulator.Common.Configuration
         }
 
         #endregion
-        // Set unconditionally, so IsValid ends true even after the errors above; read IsError for
-        // failures.
-        IsValid = true;
+        // Valid only when none of the checks above failed.
+        IsValid = !IsError;
         // When aircraft.cfg is missing, configfileinfo is null; both try blocks below catch that,
         // and ConfigFileContents then holds the error text.
         UpdateConfig(true);

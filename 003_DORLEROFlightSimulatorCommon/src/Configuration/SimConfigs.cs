@@ -44,14 +44,13 @@ namespace DORLERO.FlightSimulator.Common.Configuration
     /// Parses the configutation file.
     /// </summary>
     /// <param name="force">if set to <c>true</c> [force].</param>
-    public void Parse(bool force = false)
+    public virtual void Parse(bool force = false)
     {
       // LastUpdated starts at DateTime.MinValue, so the first unforced call always parses.
       if ((DateTime.UtcNow - LastUpdated).TotalSeconds < INTERVAL && !force) return;
       // Stamped before parsing, so a failing file is also not retried until the interval passes.
       LastUpdated = DateTime.UtcNow;
-      // IsError is only ever set to true here, never cleared, so one failure stays visible after a
-      // later successful parse.
+      // IsError is set here on a failure and cleared by the next successful parse.
       if (!FileExists)
       {
         IsValid = false;
@@ -90,6 +89,7 @@ namespace DORLERO.FlightSimulator.Common.Configuration
           // results.
           Message.Clear();
           Message.AddRange(messages);
+          IsError = false;
         }
         catch (Exception ex)
         {
@@ -181,6 +181,12 @@ namespace DORLERO.FlightSimulator.Common.Configuration
       IsValid = true;
     }
     #endregion
+
+    /// <summary>
+    /// There is no file to parse, so the config stays valid.
+    /// </summary>
+    public override void Parse(bool force = false)
+    { }
   }
 
   public class NullConfig : SimConfig

@@ -246,6 +246,9 @@ namespace DORLERO.FlightSimulator.Common.Connector
 			}
 			catch (FSUIPCException ex)
 			{
+				// A connection opened above but not yet polling is closed, so Open can be tried again.
+				if (FSUIPCConnection.IsOpen && !timer.Enabled)
+					FSUIPCConnection.Close();
 				// Only FSUIPCException is wrapped here. The FlightSimulatorExceptions thrown above
 				// pass out unchanged.
 				throw new FlightSimulatorException("Error Connecting to Flight Simulator", ex, FlightSimulatorError.CONNECTION_ERROR);
@@ -336,11 +339,12 @@ namespace DORLERO.FlightSimulator.Common.Connector
 		/// </summary>
 		public void SetDateTime(DateTime value)
 		{
-			// The loop exits only once syncObject holds 2. A successful exchange from 0 returns 0,
-			// so the loop takes one more pass and then sees 2. Entry therefore waits only while a
-			// poll or Close holds the lock.
-			while (Interlocked.CompareExchange(ref syncObject, 2, 0) != 2)
+			// Waits while a poll or another setter holds the lock. Once Close has claimed it (-1)
+			// there is no connection to write to.
+			while (Interlocked.CompareExchange(ref syncObject, 2, 0) != 0)
 			{
+				if (syncObject == -1)
+					throw new FlightSimulatorException("Not connected to the flight simulator", FlightSimulatorError.SET_TIMEDATE_ERROR);
 				Task.Delay(10).Wait();
 			}
 			try
@@ -381,8 +385,10 @@ namespace DORLERO.FlightSimulator.Common.Connector
 		{
 			// Same lock as in SetDateTime. This keeps payload changes from interleaving with the
 			// RefreshData call in a poll.
-			while (Interlocked.CompareExchange(ref syncObject, 2, 0) != 2)
+			while (Interlocked.CompareExchange(ref syncObject, 2, 0) != 0)
 			{
+				if (syncObject == -1)
+					throw new FlightSimulatorException("Not connected to the flight simulator", FlightSimulatorError.SETTING_FUEL_ERROR);
 				Task.Delay(10).Wait();
 			}
 			try

@@ -1,4 +1,6 @@
 using System;
+using System.Globalization;
+using System.Threading;
 using DORLERO.FlightSimulator.Common.Data;
 using DORLERO.FlightSimulator.Common.Units;
 using Xunit;
@@ -13,14 +15,24 @@ namespace Duenna.Tests.AirportFinder
         [Fact]
         public void FindClosestAirport_ReturnsTheRealClosestAirport()
         {
-            var finder = new DORLERO.FlightSimulator.AirportFinder.AirportFinder();
-            var airport = finder.FindClosestAirport(NearHeathrow, new FlightSimulatorX(string.Empty));
-            Assert.Equal("EGLL", airport.ICAO);
-            Assert.Equal("London Heathrow", airport.AirportName);
-            Assert.Equal("United Kingdom", airport.Country);
-            Assert.Equal(83, airport.Altitude.TotalFeet);
-            Assert.Equal(new Version(1, 2), finder.AirportDBVersion);
-            Assert.Equal(new DateTime(2020, 6, 1), finder.AirportDBDateTime);
+            // on a machine whose numbers have a decimal comma
+            var culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                var finder = new DORLERO.FlightSimulator.AirportFinder.AirportFinder();
+                var airport = finder.FindClosestAirport(NearHeathrow, new FlightSimulatorX(string.Empty));
+                Assert.Equal("EGLL", airport.ICAO);
+                Assert.Equal("London Heathrow", airport.AirportName);
+                Assert.Equal("United Kingdom", airport.Country);
+                Assert.Equal(83, airport.Altitude.TotalFeet);
+                Assert.Equal(new Version(1, 2), finder.AirportDBVersion);
+                Assert.Equal(new DateTime(2020, 6, 1), finder.AirportDBDateTime);
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = culture;
+            }
         }
 
         [Fact]

@@ -32,6 +32,12 @@ namespace Duenna.Tests.Common
                 var missing = new P3DConfig(file + ".missing");
                 Assert.True(missing.IsError);
                 Assert.Equal("Config file cannot be found", missing.ErrorMessage);
+
+                // a simulator without a cfg to check stays valid when polled
+                var noCfg = new FS2020Config();
+                noCfg.Parse();
+                Assert.True(noCfg.IsValid);
+                Assert.False(noCfg.IsError);
             }
             finally
             {
@@ -46,6 +52,7 @@ namespace Duenna.Tests.Common
             {
                 var config = new AircraftConfig(sim.Folder, Path.Combine("Aircraft", "c172.air"));
                 Assert.False(config.IsError);
+                Assert.True(config.IsValid);
                 Assert.Equal("C172", config.Configurations["Model Name"]);
                 Assert.Equal("124", config.Configurations["Cruise Speed"]);
                 Assert.Equal(string.Empty, config.Configurations["Max Mach"]);
@@ -55,6 +62,7 @@ namespace Duenna.Tests.Common
                 File.Delete(Path.Combine(sim.Folder, "Aircraft", "aircraft.cfg"));
                 var missing = new AircraftConfig(sim.Folder, Path.Combine("Aircraft", "c172.air"));
                 Assert.True(missing.IsError);
+                Assert.False(missing.IsValid);
                 Assert.StartsWith("Aircraft.cfg File Not Found", missing.Message);
             }
         }

@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Text;
+using System.Threading.Tasks;
 using DORLERO.FlightSimulator.Common.Connector;
 using DORLERO.FlightSimulator.Common.Data;
 using DORLERO.FlightSimulator.Common.Export;
@@ -119,6 +120,15 @@ namespace Duenna.Tests.Common
                     SimulatorFile.WaitFor(() => count > 0, "data after reopening");
                     connector.SetDateTime(new DateTime(2026, 1, 1, 0, 0, 0));
                     Assert.Equal(1, BitConverter.ToUInt16(sim.Read(0x023E, 2), 0));
+
+                    // once closed, the setters refuse instead of waiting for the lock for ever
+                    connector.Close();
+                    var setters = Task.Run(() =>
+                    {
+                        Assert.Throws<FlightSimulatorException>(() => connector.SetDateTime(DateTime.UtcNow));
+                        Assert.Throws<FlightSimulatorException>(() => connector.FillFuel());
+                    });
+                    Assert.True(setters.Wait(TimeSpan.FromSeconds(60)), "the setters after Close");
                 }
             }
         }

@@ -1,8 +1,12 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text;
+using System.Threading;
 using CommonServiceLocator;
+using DORLERO.FlightSimulator.Common.Connector;
+using DORLERO.FlightSimulator.Common.Data;
 using Duenna.WPF.Interfaces;
 using Duenna.WPF.Trackers;
 using Duenna.WPF.ViewModel;
@@ -183,6 +187,44 @@ namespace Duenna.Tests.WPF
                 Assert.Contains("  Flight URL : http://127.0.0.1:47811/flights/ShowFlight.php?flight=" + tracked.Id, text);
                 Assert.Equal(new byte[] { 0x89, (byte)'P', (byte)'N', (byte)'G' }, tracked.Uploads["jpg"].Take(4));
                 Assert.Contains("Online Tracking Data:", File.ReadAllText(Directory.GetFiles(p.OutputFolder, "flightlog_*.txt").Single()));
+            }
+        }
+
+        [Fact]
+        public void TrackingStart_SendsNumbersWithADecimalPoint()
+        {
+            var account = NewAccount();
+            using (var sim = new SimulatorFile())
+            {
+                sim.SetPosition(51.4775, -0.461389);
+                FSData data = null;
+                var connector = new FSUIPCConnector();
+                connector.SimulatorDataReceived += (s, e) => data = e.Data;
+                connector.Open();
+                SimulatorFile.WaitFor(() => data != null, "data");
+                connector.Close();
+                var closest = new DORLERO.FlightSimulator.AirportFinder.AirportFinder().FindClosestAirport(data.Aircraft.Position, data.Simulator.SimulatorVersion);
+
+                // on a machine whose numbers have a decimal comma
+                var culture = Thread.CurrentThread.CurrentCulture;
+                Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+                try
+                {
+                    var tracker = new FSDuennaComTracker { Username = account.User, Password = "secret", EventName = account.Event.Name, EventHash = account.Event.Hash,
+                        TeamName = "Team " + account.User, DuennaVersion = new Version(1, 0, 0, 0), TrackingEnabled = true };
+                    var trackerId = tracker.StartTrackingAsync(data, closest).Result;
+                    var apiId = new FSDuennaSoftwareTracker { Username = account.User, EventName = account.Event.Name, TeamName = "Team " + account.User, TrackingEnabled = true }
+                        .StartTrackingAsync(data, closest).Result;
+                    lock (Services.Instance)
+                    {
+                        Assert.Equal("-0.461389,51.477500,0.000000,EGLL", string.Join(",", Services.Instance.Flights.Single(f => f.Service == "tracker" && f.Id == trackerId).Start["loc"].Split(',').Take(4)));
+                        Assert.Equal("-0.461389", Services.Instance.Flights.Single(f => f.Service == "api" && f.Id == apiId).Start["lo"]);
+                    }
+                }
+                finally
+                {
+                    Thread.CurrentThread.CurrentCulture = culture;
+                }
             }
         }
 
