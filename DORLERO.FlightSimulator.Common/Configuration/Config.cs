@@ -30,9 +30,7 @@ namespace DORLERO.FlightSimulator.Common.Configuration
 
 		private Boolean Compare()
 		{
-			ConfigComparer comparer = new ConfigComparer();
-			Boolean value = comparer.Equals(Value, ExpectedValue);
-			return value;
+			return new ConfigComparer().Equals(Value, ExpectedValue);
 		}
 	}
 }

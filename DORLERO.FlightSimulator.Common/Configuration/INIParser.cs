@@ -18,7 +18,7 @@ namespace DORLERO.FlightSimulator.Common.Configuration
 			StringBuilder stringBuilder = new StringBuilder(255);
 			// Values longer than 254 characters are truncated. A missing key gives an empty
 			// string.
-			Int32 RetVal = GetPrivateProfileString(section, key, "", stringBuilder, 255, _path);
+			GetPrivateProfileString(section, key, "", stringBuilder, 255, _path);
 			return StripComments(stringBuilder.ToString());
 		}
 

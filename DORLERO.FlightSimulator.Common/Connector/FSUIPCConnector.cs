@@ -167,7 +167,7 @@ namespace DORLERO.FlightSimulator.Common.Connector
 		#region Public Methods
 
 		/// <summary>
-		/// Attach an instance of the logger to the FSU2Tx Connector.
+		/// Attach an instance of the logger to the FSUIPC Connector.
 		/// </summary>
 		public void AttachLogger(ILogger logger)
 		{
@@ -175,7 +175,7 @@ namespace DORLERO.FlightSimulator.Common.Connector
 		}
 
 		/// <summary>
-		/// Attach an instance of the Exporter to the FSU2Tx Connector.
+		/// Attach an instance of the Exporter to the FSUIPC Connector.
 		/// </summary>
 		public void AttachExporter(IFSExport export)
 		{
@@ -183,7 +183,7 @@ namespace DORLERO.FlightSimulator.Common.Connector
 		}
 
 		/// <summary>
-		/// Starts the FSU2Tx Connector.
+		/// Starts the FSUIPC Connector.
 		/// </summary>
 		public void Open()
 		{
@@ -318,9 +318,9 @@ namespace DORLERO.FlightSimulator.Common.Connector
 		{
 			// The autopilot, autothrottle and the third flag are always written together, all on
 			// or all off.
-			ofSetAP.Value = (UInt32)(value == true ? 1 : 0);
-			ofSetAT.Value = (UInt32)(value == true ? 1 : 0);
-			ofSetATM.Value = (UInt32)(value == true ? 1 : 0);
+			ofSetAP.Value = value ? 1u : 0u;
+			ofSetAT.Value = value ? 1u : 0u;
+			ofSetATM.Value = value ? 1u : 0u;
 			try
 			{
 				FSUIPCConnection.Process("~ap");
@@ -429,9 +429,7 @@ namespace DORLERO.FlightSimulator.Common.Connector
 
 			// If a previous tick, a setter or Close holds the lock, this tick is skipped entirely
 			// instead of queuing behind it.
-			Int32 prevVal = Interlocked.CompareExchange(ref syncObject, 1, 0);
-
-			if (prevVal == 0)
+			if (Interlocked.CompareExchange(ref syncObject, 1, 0) == 0)
 			{
 				stopwatch.Start();
 				try
@@ -558,11 +556,11 @@ namespace DORLERO.FlightSimulator.Common.Connector
 			SimulatorData simulatorData = SimulatorDataBuilder.Initialize().AddSimulatorVersion(fsVersion)
 				.AddFSUIPCVersion(fsuipcVersion, fsuipcVersionString, FSUIPCConnection.DLLVersion, FSUIPCConnection.IsConnectedToWideClient)
 				.AddTimeData(dtUTC, dtLocal, tod, (Season)ofseason.Value)
-				.AddSimulatorData((ofpaused.Value).IsTrue(), (ofslew.Value).IsTrue(), !(ofready.Value).IsTrue(), (ofcrashed.Value).IsTrue(), Convert.ToInt16(ofsimulationRate.Value / 256), ofairportNameDisplay.Value)
+				.AddSimulatorData(ofpaused.Value.IsTrue(), ofslew.Value.IsTrue(), !ofready.Value.IsTrue(), ofcrashed.Value.IsTrue(), Convert.ToInt16(ofsimulationRate.Value / 256), ofairportNameDisplay.Value)
 				.Build();
 
 			AircraftData aircraftData = AircraftDataBuilder.Initialize().AddConfig(aircraftConfig)
-				.AddAircraft(ofaircraftName.Value, ofairFile.Value, ofairFileChange.Value, (ofonGround.Value).IsTrue(), (ofstallWarning.Value).IsTrue(), (ofoverspeed.Value).IsTrue())
+				.AddAircraft(ofaircraftName.Value, ofairFile.Value, ofairFileChange.Value, ofonGround.Value.IsTrue(), ofstallWarning.Value.IsTrue(), ofoverspeed.Value.IsTrue())
 				.AddPosition(new Latitude(ofcurrentLatitude.Value),
 							new Longitude(ofcurrentLongitude.Value),
 							Altitude.FromMetres(ofcurrentGA.Value / 256d),
@@ -574,21 +572,21 @@ namespace DORLERO.FlightSimulator.Common.Connector
 							(Velocity)(ofcurrentBPA.Value / 128d),
 							Velocity.FromMetresPS(ofcurrentVS.Value / 256d),
 							Velocity.FromMach(ofcurrentMach.Value / 20480d))
-				.AddOrientation((ofcurrentHDG.Value) * 360.0 / (65536.0 * 65536.0),
-								(ofcurrentMagVar.Value) * 360.0 / 65536.0,
-								-(((ofcurrentPitch.Value) * 360.0 / (65536.0 * 65536.0))),
-								(ofcurrentBank.Value) * 360.0 / (65536.0 * 65536.0),
+				.AddOrientation(ofcurrentHDG.Value * 360.0 / (65536.0 * 65536.0),
+								ofcurrentMagVar.Value * 360.0 / 65536.0,
+								-(ofcurrentPitch.Value * 360.0 / (65536.0 * 65536.0)),
+								ofcurrentBank.Value * 360.0 / (65536.0 * 65536.0),
 								ofGForce.Value / 625.0)
 				.AddEngines(ofengineCount.Value, (EngineType)ofengineType.Value, Convert.ToBoolean(ofEng1Boost.Value), ofEng1BoostDur.Value)
 				.AddWeights(Mass.FromKilograms(payload.FuelWeightKgs), Mass.FromKilograms(payload.GrossWeightKgs), Mass.FromPounds(ofe1ff.Value + ofe2ff.Value + ofe3ff.Value + ofe4ff.Value))
-				.AddAutopilot((ofapAvail.Value).IsTrue(), (ofMonitorAP.Value).IsTrue(), (ofMonitorAT.Value).IsTrue() || (ofMonitorATM.Value).IsTrue())
+				.AddAutopilot(ofapAvail.Value.IsTrue(), ofMonitorAP.Value.IsTrue(), ofMonitorAT.Value.IsTrue() || ofMonitorATM.Value.IsTrue())
 				.Build();
 
 			// Turbulence is scaled from 0 to 255 into the range 0 to 1.
 			WeatherData weatherData = WeatherDataBuilder.Initialize().AddWinds(Velocity.FromMetresPS(ofwindSpeed.Value), ofwindDirection.Value, ofsurfaceTurbuluence.Value/255.0, (Velocity)ofsurfaceGusts.Value, Velocity.FromFPS(ofwindZcomponent.Value))
 			.AddClouds(Convert.ToUInt16(ofcloudCover.Value / 8192.0), GetCloudOktaFromInt(Convert.ToUInt16(ofcloudCover.Value / 8192.0)), Altitude.FromMetres(ofcloudBase.Value), Distance.FromStatuteMiles(ofvisibility.Value/100.0), Altitude.FromMetres(ofcurrentGA.Value / 256.0))
 			.AddTemperature((Temperature)(ofoat.Value/256.0), (Temperature)(ofdewPoint.Value / 256.0))
-			.AddPressure(Pressure.FromHectopascals((ofpressure.Value)/16.0))
+			.AddPressure(Pressure.FromHectopascals(ofpressure.Value / 16.0))
 			.Build();
 
 			FSData fsData = new FSData()

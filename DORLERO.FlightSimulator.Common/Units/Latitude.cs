@@ -61,7 +61,7 @@ namespace DORLERO.FlightSimulator.Common.Units
         /// 
         /// </summary>
         /// <param name="fsUnits"></param>
-        public Latitude(long fsUnits) : this((fsUnits * 90.0 / (10001750.0 * 65536.0 * 65536.0)))
+        public Latitude(long fsUnits) : this(fsUnits * 90.0 / (10001750.0 * 65536.0 * 65536.0))
         {
         }
 
@@ -69,7 +69,7 @@ namespace DORLERO.FlightSimulator.Common.Units
         /// Fsuipc utility offset conversion
         /// </summary>
         /// <param name="fsUnits"></param>
-        public Latitude(int fsUnits) : this((fsUnits * 90.0 / 10001750))
+        public Latitude(int fsUnits) : this(fsUnits * 90.0 / 10001750)
         {
         }
 
@@ -78,7 +78,7 @@ namespace DORLERO.FlightSimulator.Common.Units
         /// </summary>
         /// <param name="degrees"></param>
         /// <param name="decimalMinutes"></param>
-        public Latitude(int degrees, double decimalMinutes) : this(((double)degrees + (decimalMinutes / 60.0)))
+        public Latitude(int degrees, double decimalMinutes) : this(degrees + decimalMinutes / 60.0)
         {
         }
 
@@ -88,7 +88,7 @@ namespace DORLERO.FlightSimulator.Common.Units
         /// <param name="degrees"></param>
         /// <param name="minutes"></param>
         /// <param name="decimalSeconds"></param>
-        public Latitude(int degrees, int minutes, double decimalSeconds) : this(((double)degrees + (double)minutes / 60.0 + decimalSeconds / 3600.0))
+        public Latitude(int degrees, int minutes, double decimalSeconds) : this(degrees + minutes / 60.0 + decimalSeconds / 3600.0)
         {
         }
 

@@ -60,7 +60,7 @@ namespace DORLERO.FlightSimulator.Common.Units
         /// 
         /// </summary>
         /// <param name="fsUnits"></param>
-        public Longitude(long fsUnits) : this((fsUnits * 360.0 / (65536.0 * 65536.0 * 65536.0 * 65536.0)))
+        public Longitude(long fsUnits) : this(fsUnits * 360.0 / (65536.0 * 65536.0 * 65536.0 * 65536.0))
         {
         }
 
@@ -68,7 +68,7 @@ namespace DORLERO.FlightSimulator.Common.Units
         /// FSFile fsUnits
         /// </summary>
         /// <param name="fsUnits"></param>
-        public Longitude(int fsUnits) : this((fsUnits * 360.0 / 10001750))
+        public Longitude(int fsUnits) : this(fsUnits * 360.0 / 10001750)
         {
         }
 
@@ -77,7 +77,7 @@ namespace DORLERO.FlightSimulator.Common.Units
         /// </summary>
         /// <param name="degrees"></param>
         /// <param name="decimalMinutes"></param>
-        public Longitude(int degrees, double decimalMinutes) : this(((double)degrees + (decimalMinutes / 60.0)))
+        public Longitude(int degrees, double decimalMinutes) : this(degrees + decimalMinutes / 60.0)
         {
         }
 
@@ -87,7 +87,7 @@ namespace DORLERO.FlightSimulator.Common.Units
         /// <param name="degrees"></param>
         /// <param name="minutes"></param>
         /// <param name="decimalSeconds"></param>
-        public Longitude(int degrees, int minutes, double decimalSeconds) : this(((double)degrees + (double)minutes / 60.0 + decimalSeconds / 3600.0))
+        public Longitude(int degrees, int minutes, double decimalSeconds) : this(degrees + minutes / 60.0 + decimalSeconds / 3600.0)
         {
         }
 
