@@ -118,8 +118,8 @@ namespace DORLERO.FlightSimulator.AirportFinder
                     // exact order.
                     for (int i = 0; i < airportCount; i++)
                     {
-                        // Create an AirportEntity object from our database stream
-                        var te = new AirportEntity()
+                        // Create an AirportEntity object from our database stream and add it to the list
+                        entities.Add(new AirportEntity()
                         {
                             ICAO = reader.ReadString(),
                             Name = reader.ReadString(),
@@ -135,10 +135,7 @@ namespace DORLERO.FlightSimulator.AirportFinder
                             InP3DV2 = reader.ReadBoolean(),
                             InP3DV3 = reader.ReadBoolean(),
                             InP3DV4 = reader.ReadBoolean()
-                        };
-
-                        // Add the entity to the list
-                        entities.Add(te);
+                        });
                     }
                 }
             }
