@@ -80,8 +80,7 @@ namespace Duenna.WPF
         
         private void UIDispatcher_UnhandledException(object sender, DispatcherUnhandledExceptionEventArgs e)
         {
-            var ex = e.Exception;
-            this.GlobalExceptionShowException(ex);
+            this.GlobalExceptionShowException(e.Exception);
             // Handled stops WPF's default crash. The app then shuts down anyway, after showing the
             // message.
             e.Handled = true;

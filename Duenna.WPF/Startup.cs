@@ -1,4 +1,3 @@
-using System.Drawing;
 using System.Linq;
 using System.Reflection;
 using System.Text;
@@ -52,7 +51,7 @@ namespace Duenna.WPF
                 AirportFinder = new AirportFinder(),
                 ApplicationVersion = Assembly.GetExecutingAssembly().GetName().Version,
                 TextBuilder = TextBuilder.CreateBuilder(),
-                ImageBuilder = ImageBuilder.CreateBuilder(mapBoxBuilder, (Image)null)
+                ImageBuilder = ImageBuilder.CreateBuilder(mapBoxBuilder, null)
             };
 
             // The exporter is attached before the connector is registered, so every consumer sees
@@ -127,8 +126,7 @@ namespace Duenna.WPF
         {
             try
             {
-                var logger = new DuennaLogger(settings.FileOutputLocation) { Verbose = settings.VerboseLogging };
-                return logger;
+                return new DuennaLogger(settings.FileOutputLocation) { Verbose = settings.VerboseLogging };
             }
             catch (System.Exception ex)
             {

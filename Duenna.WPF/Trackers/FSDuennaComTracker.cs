@@ -204,7 +204,7 @@ namespace Duenna.WPF.Trackers
                 parameters.Add("info", (ServerPrivate ? "1" : "0") + "," + (DisableAutopilot ? "1" : "0") + "," + (HasBaton ? "1" : "0"));
                 string url = SERVER_URL + "DataFlightStart.php";
 
-                logger.Log("URL : " + SERVER_URL + "DataFlightStart.php", true);
+                logger.Log("URL : " + url, true);
 
                 //Submit the form
                 using (HttpClient http = new HttpClient())
@@ -416,8 +416,8 @@ namespace Duenna.WPF.Trackers
                     throw new TrackingException("Invalid Event Name");
                 }
 
-                string url2 = result.Substring(result.IndexOf("<eventurl>") + 10);
-                url2 = url2.Substring(0, url2.IndexOf("</eventurl>"));
+                string eventUrl = result.Substring(result.IndexOf("<eventurl>") + 10);
+                eventUrl = eventUrl.Substring(0, eventUrl.IndexOf("</eventurl>"));
 
                 string hash = result.Substring(result.IndexOf("<eventhash>") + 11);
                 hash = hash.Substring(0, hash.IndexOf("</eventhash>"));
@@ -429,7 +429,7 @@ namespace Duenna.WPF.Trackers
                 {
                     Hash = hash,
                     Name = eventName,
-                    URL = url2
+                    URL = eventUrl
                 };
             }
         }
@@ -458,7 +458,7 @@ namespace Duenna.WPF.Trackers
             };
             string url = SERVER_URL + "DataUserAdd.php";
 
-            logger.Log("URL : " + SERVER_URL + "DataUserAdd.php", true);
+            logger.Log("URL : " + url, true);
 
             //Submit the form
             using (HttpClient http = new HttpClient())
@@ -492,7 +492,7 @@ namespace Duenna.WPF.Trackers
             };
             string url = SERVER_URL + "DataValidateAll.php";
 
-            logger.Log("URL : " + SERVER_URL + "DataValidateAll.php", true);
+            logger.Log("URL : " + url, true);
 
             //Submit the form
             using (HttpClient http = new HttpClient())

@@ -97,8 +97,7 @@ namespace Duenna.WPF.Trackers
             Thread.CurrentThread.CurrentCulture = new CultureInfo("en-US");
             // Skips this point entirely if another start, point or stop holds the lock, rather
             // than queuing it.
-            var orig = Interlocked.CompareExchange(ref syncObject, 1, 0);
-            if (orig != 0)
+            if (Interlocked.CompareExchange(ref syncObject, 1, 0) != 0)
             {
                 return;
             }
@@ -111,8 +110,7 @@ namespace Duenna.WPF.Trackers
                 }
 
                 // Example: the last point was sent 45 s ago, so 45 < 60 and nothing is sent.
-                var timespan = DateTime.UtcNow - trackingtime;
-                if (timespan.TotalSeconds < TRACKING_INTERVAL)
+                if ((DateTime.UtcNow - trackingtime).TotalSeconds < TRACKING_INTERVAL)
                 {
                     return;
                 }
@@ -149,8 +147,8 @@ namespace Duenna.WPF.Trackers
                     throw response.ErrorException;
                 }
 
-                var deserial = new JsonDeserializer();
-                var entity = deserial.Deserialize<Dictionary<string, string>>(response);
+                var deserializer = new JsonDeserializer();
+                var entity = deserializer.Deserialize<Dictionary<string, string>>(response);
                 // A missing "status" or "msg" key throws KeyNotFoundException, which counts as an
                 // error like any other.
                 var status = entity["status"];
@@ -254,8 +252,8 @@ namespace Duenna.WPF.Trackers
                     throw response.ErrorException;
                 }
 
-                var deserial = new JsonDeserializer();
-                var entity = deserial.Deserialize<Dictionary<string, string>>(response);
+                var deserializer = new JsonDeserializer();
+                var entity = deserializer.Deserialize<Dictionary<string, string>>(response);
                 var status = entity["status"];
                 var msg = entity["msg"];
                 if (status == "Success")
@@ -327,8 +325,8 @@ namespace Duenna.WPF.Trackers
                     throw response.ErrorException;
                 }
 
-                var deserial = new JsonDeserializer();
-                var entity = deserial.Deserialize<Dictionary<string, string>>(response);
+                var deserializer = new JsonDeserializer();
+                var entity = deserializer.Deserialize<Dictionary<string, string>>(response);
                 var resStatus = entity["status"];
                 var msg = entity["msg"];
                 if (resStatus != "Success")

@@ -19,7 +19,7 @@ namespace Duenna.WPF.Trackers
         /// <summary>
         /// Returns the whole response body as text; no extra form fields are sent.
         /// </summary>
-        public static async Task<string> Upload(string url, UploadFile filename)
+        public static async Task<string> Upload(string url, UploadFile file)
         {
             HttpWebRequest request;
             try
@@ -29,10 +29,10 @@ namespace Duenna.WPF.Trackers
             catch
             {
                 // The file's stream is disposed here too when no request can be made for the address.
-                filename.Data.Dispose();
+                file.Data.Dispose();
                 throw;
             }
-            var response = await Upload(request, filename, new NameValueCollection());
+            var response = await Upload(request, file, new NameValueCollection());
 
             using (var s = response.GetResponseStream())
             {
@@ -43,7 +43,7 @@ namespace Duenna.WPF.Trackers
             }
         }
 
-        private static async Task<HttpWebResponse> Upload(HttpWebRequest req, UploadFile filename, NameValueCollection form)
+        private static async Task<HttpWebResponse> Upload(HttpWebRequest req, UploadFile file, NameValueCollection form)
         {
             var mimeparts = new List<MimePart>();
             try
@@ -57,8 +57,7 @@ namespace Duenna.WPF.Trackers
                 }
 
                 int numFiles = 0;
-                var file = filename;
-                var part2 = new StreamMimePart();
+                var filePart = new StreamMimePart();
                 // Fills FieldName on the caller's UploadFile, but the part header below always
                 // uses the name "datafile".
                 if (string.IsNullOrEmpty(file.FieldName))
@@ -66,10 +65,10 @@ namespace Duenna.WPF.Trackers
                     file.FieldName = "file" + numFiles++;
                 }
 
-                part2.Headers["Content-Disposition"] = $"form-data; name=\"datafile\"; filename=\"{file.FileName}\"";
-                part2.Headers["Content-Type"] = file.ContentType;
-                part2.SetStream(file.Data);
-                mimeparts.Add(part2);
+                filePart.Headers["Content-Disposition"] = $"form-data; name=\"datafile\"; filename=\"{file.FileName}\"";
+                filePart.Headers["Content-Type"] = file.ContentType;
+                filePart.SetStream(file.Data);
+                mimeparts.Add(filePart);
 
                 // Boundary taken from the current clock ticks in hex, e.g.
                 // "----------8d9c2f1a3b4e5f6".
@@ -77,7 +76,7 @@ namespace Duenna.WPF.Trackers
                 req.ContentType = "multipart/form-data; boundary=" + boundary;
                 req.Method = "POST";
                 long contentLength = 0;
-                var _footer = System.Text.Encoding.UTF8.GetBytes("--" + boundary + "--\r\n");
+                var footer = System.Text.Encoding.UTF8.GetBytes("--" + boundary + "--\r\n");
 
                 foreach (var p in mimeparts)
                 {
@@ -88,7 +87,7 @@ namespace Duenna.WPF.Trackers
 
                 // The length is declared up front, so the bytes written below must match it
                 // exactly or the request fails.
-                req.ContentLength = contentLength + _footer.Length;
+                req.ContentLength = contentLength + footer.Length;
 
                 var buffer = new byte[8192];
                 var afterFile = System.Text.Encoding.UTF8.GetBytes("\r\n");
@@ -110,7 +109,7 @@ namespace Duenna.WPF.Trackers
                         requestStream.Write(afterFile, 0, afterFile.Length);
                     }
 
-                    requestStream.Write(_footer, 0, _footer.Length);
+                    requestStream.Write(footer, 0, footer.Length);
                 }
 
                 return (HttpWebResponse)await req.GetResponseAsync();
