@@ -380,8 +380,7 @@ namespace EW.Duenna
                 }
             }
 
-            var point = fsData;
-            Track(tracker => tracker.SendTrackingPointAsync(point), true);
+            Track(tracker => tracker.SendTrackingPointAsync(fsData), true);
             return null;
         }
 
