@@ -52,8 +52,8 @@ namespace Duenna.WPF.ViewModel
         private readonly IDialogService dialog;
         private readonly IWindowManager windowmanager;
         private readonly ISettingsService settingsService;
-        private readonly FSDuennaComTracker fSDuennaComTracker;
-        private readonly FSDuennaSoftwareTracker fSDuennaSoftwareTracker;
+        private readonly FSDuennaComTracker fsDuennaComTracker;
+        private readonly FSDuennaSoftwareTracker fsDuennaSoftwareTracker;
         private List<string> flightErrors = new List<string>();
         private ILogger logger = NullLogger.Instance;
         private Airport departureAirport;
@@ -74,8 +74,8 @@ namespace Duenna.WPF.ViewModel
             this.windowmanager = wm;
             this.settingsService = settingsService;
             this.fileLocation = this.settingsService.Settings.FileOutputLocation;
-            this.fSDuennaComTracker = tracker;
-            this.fSDuennaSoftwareTracker = secondTracker;
+            this.fsDuennaComTracker = tracker;
+            this.fsDuennaSoftwareTracker = secondTracker;
             this.Data = new MainViewDataModel();
             this.Commands = new MainViewCommandModel();
 
@@ -127,7 +127,7 @@ namespace Duenna.WPF.ViewModel
         {
             logger.Log("Autopilot set to " + autopilot.ToString(), true);
             monitor.SetDisableAutopilot(!autopilot);
-            this.fSDuennaComTracker.DisableAutopilot = !autopilot;
+            this.fsDuennaComTracker.DisableAutopilot = !autopilot;
         }
 
         /// <summary>
@@ -278,7 +278,7 @@ namespace Duenna.WPF.ViewModel
                 Data.CheckedAutoBaton = false;
                 Data.CheckedAutoPilot = false;
                 Data.CheckedBatonWingman = false;
-                this.fSDuennaComTracker.HasBaton = false;
+                this.fsDuennaComTracker.HasBaton = false;
                 Data.EnabledAutoBaton = false;
                 Data.EnabledAutoPilot = false;
                 Data.EnabledBatonWingman = false;
@@ -532,11 +532,11 @@ namespace Duenna.WPF.ViewModel
 
             // The flight link becomes available only in flight with tracking on and a tracker
             // flight id; the id is copied so OpenFlightLink uses the last one seen.
-            if (monitorData.State == DuennaState.InFlight && this.fSDuennaComTracker.TrackingEnabled
-                && !string.IsNullOrWhiteSpace(this.fSDuennaComTracker.Flight_ID))
+            if (monitorData.State == DuennaState.InFlight && this.fsDuennaComTracker.TrackingEnabled
+                && !string.IsNullOrWhiteSpace(this.fsDuennaComTracker.Flight_ID))
             {
                 Data.DisplayFlightLinkButton = true;
-                this.flightID = this.fSDuennaComTracker.Flight_ID;
+                this.flightID = this.fsDuennaComTracker.Flight_ID;
             }
         }
 
@@ -548,7 +548,7 @@ namespace Duenna.WPF.ViewModel
         {
             Data.EnabledAutoBaton = (monitorData.State == DuennaState.ArmedNotInFlight &&
                 monitorData.FlightStatus <= FlightStatus.PossibleViolation);
-            Data.EnabledBatonWingman = (monitorData.State == DuennaState.ArmedNotInFlight && this.fSDuennaComTracker.TrackingEnabled &&
+            Data.EnabledBatonWingman = (monitorData.State == DuennaState.ArmedNotInFlight && this.fsDuennaComTracker.TrackingEnabled &&
                 monitorData.FlightStatus <= FlightStatus.PossibleViolation);
             Data.EnabledAutoPilot = (monitorData.State == DuennaState.ArmedNotInFlight &&
                 monitorData.FlightStatus <= FlightStatus.PossibleViolation);
@@ -556,7 +556,7 @@ namespace Duenna.WPF.ViewModel
 
         private void BatonWingmanSet(bool toggle)
         {
-            this.fSDuennaComTracker.HasBaton = toggle;
+            this.fsDuennaComTracker.HasBaton = toggle;
         }
 
         /// <summary>
@@ -568,7 +568,7 @@ namespace Duenna.WPF.ViewModel
             this.logger.Log("AutoBaton Disarmed", true);
             Data.CheckedAutoBaton = false;
             Data.CheckedBatonWingman = false;
-            this.fSDuennaComTracker.HasBaton = false;
+            this.fsDuennaComTracker.HasBaton = false;
         }
 
         /// <summary>
@@ -602,9 +602,9 @@ namespace Duenna.WPF.ViewModel
                        // The tracker first transforms the text; the saved file and the sent text
                        // come from that output, and the degree sign is replaced with '*' only in
                        // what is sent.
-                       var trackerText = this.fSDuennaComTracker.UpdateTextOutput(e.ValidationText);
+                       var trackerText = this.fsDuennaComTracker.UpdateTextOutput(e.ValidationText);
                        SaveTextFile(trackerText);
-                       this.fSDuennaComTracker.SendTextOutput(trackerText.Replace('°', '*'));
+                       this.fsDuennaComTracker.SendTextOutput(trackerText.Replace('°', '*'));
                    }
 
                    if (e.ValidationImage == null)
@@ -616,11 +616,11 @@ namespace Duenna.WPF.ViewModel
                    {
                        // The image passed to the review window, the saved file and the tracker is
                        // the tracker's transformed image, not the original.
-                       var trackerImage = this.fSDuennaComTracker.UpdateImageOutput(e.ValidationImage);
+                       var trackerImage = this.fsDuennaComTracker.UpdateImageOutput(e.ValidationImage);
                        SaveGraphicsFile(trackerImage);
                        this.windowmanager.ShowWindow("Review");
                        MessengerInstance.Send<NotificationMessage<Image>>(new NotificationMessage<Image>(trackerImage, "DuennaImage"));
-                       this.fSDuennaComTracker.SendImageOutput(trackerImage);
+                       this.fsDuennaComTracker.SendImageOutput(trackerImage);
                    }
 
                    // Reset appears after validation is handled, whether or not the text or image
@@ -652,21 +652,21 @@ namespace Duenna.WPF.ViewModel
 
             // Both trackers are registered before the com tracker is configured and before data
             // handlers are attached.
-            monitor.AddTracker(this.fSDuennaComTracker);
+            monitor.AddTracker(this.fsDuennaComTracker);
 
-            monitor.AddTracker(fSDuennaSoftwareTracker);
+            monitor.AddTracker(fsDuennaSoftwareTracker);
 
-            this.fSDuennaComTracker.DuennaVersion = version;
-            this.fSDuennaComTracker.EventHash = this.settingsService.Settings.TrackingEventHash;
-            this.fSDuennaComTracker.EventName = this.settingsService.Settings.TrackingEventName;
-            this.fSDuennaComTracker.Password = this.settingsService.Settings.TrackingPassword;
-            this.fSDuennaComTracker.ServerPrivate = this.settingsService.Settings.PrivateTracking;
-            this.fSDuennaComTracker.TeamName = this.settingsService.Settings.TrackingTeam;
-            this.fSDuennaComTracker.TrackingEnabled = this.settingsService.Settings.EnableFlightTracking;
-            this.fSDuennaComTracker.Username = this.settingsService.Settings.TrackingUsername;
-            this.fSDuennaComTracker.AddLogger(this.logger);
+            this.fsDuennaComTracker.DuennaVersion = version;
+            this.fsDuennaComTracker.EventHash = this.settingsService.Settings.TrackingEventHash;
+            this.fsDuennaComTracker.EventName = this.settingsService.Settings.TrackingEventName;
+            this.fsDuennaComTracker.Password = this.settingsService.Settings.TrackingPassword;
+            this.fsDuennaComTracker.ServerPrivate = this.settingsService.Settings.PrivateTracking;
+            this.fsDuennaComTracker.TeamName = this.settingsService.Settings.TrackingTeam;
+            this.fsDuennaComTracker.TrackingEnabled = this.settingsService.Settings.EnableFlightTracking;
+            this.fsDuennaComTracker.Username = this.settingsService.Settings.TrackingUsername;
+            this.fsDuennaComTracker.AddLogger(this.logger);
 
-            this.fSDuennaSoftwareTracker.AddLogger(this.logger);
+            this.fsDuennaSoftwareTracker.AddLogger(this.logger);
 
             this.monitor.DataReceived += Monitor_DataReceived;
             this.monitor.ValidationReceived += Monitor_ValidationReceived;
@@ -695,11 +695,11 @@ namespace Duenna.WPF.ViewModel
 
         private void SetupFSDuennaSoftwareTracker()
         {
-            fSDuennaSoftwareTracker.EventName = this.fSDuennaComTracker.EventName;
-            fSDuennaSoftwareTracker.HasBaton = this.fSDuennaComTracker.HasBaton;
-            fSDuennaSoftwareTracker.TeamName = this.fSDuennaComTracker.TeamName;
-            fSDuennaSoftwareTracker.Username = this.fSDuennaComTracker.Username;
-            fSDuennaSoftwareTracker.TrackingEnabled = this.fSDuennaComTracker.TrackingEnabled;
+            fsDuennaSoftwareTracker.EventName = this.fsDuennaComTracker.EventName;
+            fsDuennaSoftwareTracker.HasBaton = this.fsDuennaComTracker.HasBaton;
+            fsDuennaSoftwareTracker.TeamName = this.fsDuennaComTracker.TeamName;
+            fsDuennaSoftwareTracker.Username = this.fsDuennaComTracker.Username;
+            fsDuennaSoftwareTracker.TrackingEnabled = this.fsDuennaComTracker.TrackingEnabled;
         }
 
         private void SetupCommands()
